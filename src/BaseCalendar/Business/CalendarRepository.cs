@@ -10,7 +10,6 @@ using GALREVAN.Framework.Business;
 using GALREVAN.Framework.Cache;
 using GALREVAN.Framework.Common;
 using GALREVAN.Framework.DB.Extensions;
-using GALREVAN.Framework.DB.Repositories;
 using System.Linq.Expressions;
 using System.Text.Json;
 using static Ical.Net.CalendarComponents.CalendarEvent;
@@ -383,8 +382,8 @@ namespace GALREVAN.BaseCalendar.Business
                 throw new ArgumentException($"CustomRecurrenceIsIncorrect.");
             var finalRule = calendar.RecurrenceRules.Max();
 
-            if (finalRule.Until != DateTime.MinValue)
-                endRecurence = finalRule.Until;
+            if (finalRule.Until != null)
+                endRecurence = finalRule.Until.Value;
             else if (finalRule.Count > 0)
             {
                 // StartRecurrence is filled from StartTime when missing; both callers already set
@@ -394,17 +393,17 @@ namespace GALREVAN.BaseCalendar.Business
                 // Frequencies not listed here, such as secondly, leave the result at
                 // DateTime.MinValue.
                 if (finalRule.Frequency == FrequencyType.Minutely)
-                    endRecurence = calendarEvent.StartRecurrence.Value.AddMinutes(finalRule.Count);
+                    endRecurence = calendarEvent.StartRecurrence.Value.AddMinutes(finalRule.Count.Value);
                 else if (finalRule.Frequency == FrequencyType.Hourly)
-                    endRecurence = calendarEvent.StartRecurrence.Value.AddHours(finalRule.Count);
+                    endRecurence = calendarEvent.StartRecurrence.Value.AddHours(finalRule.Count.Value);
                 else if (finalRule.Frequency == FrequencyType.Daily)
-                    endRecurence = calendarEvent.StartRecurrence.Value.AddDays(finalRule.Count);
+                    endRecurence = calendarEvent.StartRecurrence.Value.AddDays(finalRule.Count.Value);
                 else if (finalRule.Frequency == FrequencyType.Weekly)
-                    endRecurence = calendarEvent.StartRecurrence.Value.AddDays(finalRule.Count * 7);
+                    endRecurence = calendarEvent.StartRecurrence.Value.AddDays(finalRule.Count.Value * 7);
                 else if (finalRule.Frequency == FrequencyType.Monthly)
-                    endRecurence = calendarEvent.StartRecurrence.Value.AddMonths(finalRule.Count);
+                    endRecurence = calendarEvent.StartRecurrence.Value.AddMonths(finalRule.Count.Value);
                 else if (finalRule.Frequency == FrequencyType.Yearly)
-                    endRecurence = calendarEvent.StartRecurrence.Value.AddYears(finalRule.Count);
+                    endRecurence = calendarEvent.StartRecurrence.Value.AddYears(finalRule.Count.Value);
             }
             else
                 endRecurence = DateTime.MaxValue;

@@ -246,7 +246,7 @@ namespace GALREVAN.BaseCalendar.Business
             {
                 // The event being edited is excluded, so it does not mark its own owner and
                 // attendees as busy.
-                var firstEvent = allEvents.FirstOrDefault(x => x.Id != eventId && (x.OwnerId == uid || x.Attendees.Contains(uid.ToString())));
+                var firstEvent = allEvents.FirstOrDefault(x => x.Id != eventId && (x.OwnerId == uid || (x.Attendees != null && x.Attendees.Contains(uid.ToString()))));
                 if (firstEvent != null)
                 {
                     listBusy.Add(uid);
@@ -263,11 +263,11 @@ namespace GALREVAN.BaseCalendar.Business
             var listOfUserString = dataUsers.Select(x => x.ToString());
             // Events are pre-filtered to those touching any requested user before the per-user
             // free-hour search.
-            var filterEvents = allEvents.Where(x => (x.OwnerId.HasValue && dataUsers.Contains(x.OwnerId.Value)) || (x.AttendeesList.Intersect(listOfUserString)).Any()).ToList();
+            var filterEvents = allEvents.Where(x => (x.OwnerId.HasValue && dataUsers.Contains(x.OwnerId.Value)) || (x.AttendeesList != null && x.AttendeesList.Intersect(listOfUserString).Any())).ToList();
             var listFree = new List<DateTime>();
             foreach (var uid in dataUsers)
             {
-                var events = filterEvents.Where(x => x.OwnerId == uid || x.Attendees.Contains(uid.ToString())).ToList();
+                var events = filterEvents.Where(x => x.OwnerId == uid || (x.Attendees != null && x.Attendees.Contains(uid.ToString()))).ToList();
                 var eventFree = GetListOfFreeTime(events, start, end);
                 foreach (var rTime in eventFree)
                 {
@@ -316,7 +316,7 @@ namespace GALREVAN.BaseCalendar.Business
                 {
                     var _newEvent = JsonSerializer.Deserialize<CalendarEvent>(eventString);
                     _newEvent!.StartTime = eventRec.Period.StartTime.Value;
-                    _newEvent.EndTime = eventRec.Period.EndTime.Value;
+                    _newEvent.EndTime = eventRec.Period.EffectiveEndTime.Value;
                     listOfRecurrence.Add(_newEvent);
                 }
             }
@@ -341,7 +341,7 @@ namespace GALREVAN.BaseCalendar.Business
             };
             var cal = new Ical.Net.Calendar();
             cal.Events.Add(e);
-            return cal.GetOccurrences(searchStart, searchEnd);
+            return cal.GetOccurrences(new CalDateTime(searchStart)).TakeWhileBefore(new CalDateTime(searchEnd)).ToHashSet();
         }
 
         private List<DateTime> GetListOfFreeTime(List<CalendarEvent> listEvent, DateTime start, DateTime end)

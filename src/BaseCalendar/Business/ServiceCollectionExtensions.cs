@@ -4,8 +4,8 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using GALREVAN.BaseService.DB;
 using GALREVAN.Calendar.Business.ModelFactory;
-using Microsoft.Extensions.Configuration.UserSecrets;
 using GALREVAN.BaseCalendar.DB.Configs;
+using GALREVAN.Framework.Cache;
 
 namespace GALREVAN.BaseCalendar.Business
 {
@@ -27,6 +27,8 @@ namespace GALREVAN.BaseCalendar.Business
         public static IServiceCollection RegisterCalendarServices(this IServiceCollection services, IConfiguration configuration)
         {
             //Register Service Default in Framework
+            services.AddMemoryCache();
+            services.AddSingleton<ICacheService, MemoryCacheService>();
             services.RegisterCalendarDatabaseComponents(configuration);
 
             //Repositories

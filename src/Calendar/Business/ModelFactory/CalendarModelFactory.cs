@@ -1,17 +1,6 @@
-using GALREVAN.BaseCalendar.Business.Helper;
 using GALREVAN.BaseCalendar.Business.Model;
-using GALREVAN.BaseCalendar.Common.ServiceSettings;
-using GALREVAN.BaseCalendar.DB.DatbaseContext;
 using GALREVAN.BaseCalendar.Entities;
 using GALREVAN.Calendar.Business.ModelFactory;
-using GALREVAN.Framework.Common.Configurations;
-using GALREVAN.Framework.Common.Constants;
-using GALREVAN.Framework.Common.Extension;
-using GALREVAN.Framework.Common.Helper;
-using GALREVAN.Framework.DB;
-using GALREVAN.Framework.DB.Extension;
-using GALREVAN.Framework.DB.Interface;
-using GALREVAN.Framework.Models.ModelCustom;
 using Ical.Net;
 using Ical.Net.DataTypes;
 using System.Text.Json;
