@@ -103,12 +103,14 @@ namespace Calendar.Tests
 
             var saved = await Save("Before", Monday.AddHours(9));
             await Calendar(s => s.PatchAsync(App, saved.Id, new CalendarEvent { Id = saved.Id, Title = "After" }, Actor));
+            await Calendar(s => s.PatchAsync(App, saved.Id, new CalendarEvent { Title = "Bodiless id" }, Actor));
             await Calendar(s => s.DeleteAsync(App, saved.Id, "Done", Actor));
 
-            Assert.Equal(2, saves.Count);
+            Assert.Equal(3, saves.Count);
             Assert.Null(saves[0].Old);
             Assert.Equal("Before", saves[1].Old!.Title);
             Assert.Equal("After", saves[1].New.Title);
+            Assert.Equal("After", saves[2].Old!.Title);
             Assert.Equal(saved.Id, Assert.Single(deletes).Id);
         }
 
@@ -124,8 +126,10 @@ namespace Calendar.Tests
         {
             var until = await Save("Until", Monday.AddHours(9), set: e => e.RRULE = "FREQ=DAILY;UNTIL=20270301T000000");
             var open = await Save("Open", Monday.AddHours(10), set: e => e.RRULE = "FREQ=MONTHLY");
+            var everyOther = await Save("Every other day", Monday.AddHours(11), set: e => e.RRULE = "FREQ=DAILY;INTERVAL=2;COUNT=3");
 
             Assert.Equal(new DateTime(2027, 3, 1), until.EndRecurrence);
+            Assert.Equal(Monday.AddHours(11).AddDays(6), everyOther.EndRecurrence);
             Assert.Equal(DateTime.MaxValue, open.EndRecurrence);
         }
 

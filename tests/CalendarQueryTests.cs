@@ -128,12 +128,17 @@ namespace Calendar.Tests
             for (var i = 0; i < 21; i++)
                 await Save($"Event {i:00}", Monday.AddHours(i));
 
+            var edited = Assert.Single(await Calendar(s => s.ListByFilterAsync(App, "Event 00", null, null)));
+            await Calendar(s => s.SaveAsync(App, edited, Actor));
+
             var page = await Calendar(s => s.GetAllAsync(App, new CalendarQueryModel()));
             var sorted = await Calendar(s => s.GetAllAsync(App, new CalendarQueryModel { Sort = "-title", PageSize = 5, CurrentPage = 2 }));
+            var newest = await Calendar(s => s.GetAllAsync(App, new CalendarQueryModel { Sort = "-lastModifiedOnDate" }));
 
             Assert.Equal(20, page.Content.Count);
             Assert.Equal(21, page.TotalRecords);
             Assert.Equal(new[] { "Event 15", "Event 14", "Event 13", "Event 12", "Event 11" }, sorted.Content.Select(e => e.Title));
+            Assert.Equal("Event 00", newest.Content[0].Title);
         }
 
         [Fact]

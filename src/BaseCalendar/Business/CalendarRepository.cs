@@ -39,10 +39,10 @@ namespace GALREVAN.BaseCalendar.Business
             queryModel.Sort = QueryUtils.FormatSortInput(queryModel.Sort);
             var query = BuildQuery(applicationId, queryModel);
             var sortExpress = string.Empty;
-            // No sort, or "-LastModifiedOnDate", both end up ordered by LastModifiedOnDate
-            // ascending; any other value is handed to GetPagedAsync as a sort expression.
+            // No sort, or "-LastModifiedOnDate", both order by LastModifiedOnDate descending, newest
+            // first; any other value is handed to GetPagedAsync as a sort expression.
             if (string.IsNullOrWhiteSpace(queryModel.Sort) || queryModel.Sort.Equals("-LastModifiedOnDate"))
-                query = query.OrderBy(x => x.LastModifiedOnDate);
+                query = query.OrderByDescending(x => x.LastModifiedOnDate);
             else
                 sortExpress = queryModel.Sort;
             return await query.GetPagedAsync(queryModel.CurrentPage.Value, queryModel.PageSize.Value, sortExpress);
@@ -107,10 +107,10 @@ namespace GALREVAN.BaseCalendar.Business
             eventEntity.IsPublish = model.IsPublish;
 
             _dataContext.CalendarEvents.Update(eventEntity);
-            // The cache is cleared before saving; if the save throws, the next read reloads the
-            // unchanged row from the database.
-            InvalidCache(id);
             await _dataContext.SaveChangesAsync();
+            // The cache is cleared after saving, so a read during the save cannot cache the old row
+            // again.
+            InvalidCache(id);
             return eventEntity;
         }
         public virtual async Task<CalendarEvent> SaveAsync(Guid applicationId, CalendarEvent calendarEvent)
@@ -360,7 +360,7 @@ namespace GALREVAN.BaseCalendar.Business
         }
         /// <summary>
         /// Works out when a recurring event stops, from its RRULE text. An UNTIL value wins;
-        /// otherwise COUNT is turned into an end by adding Count frequency units to
+        /// otherwise COUNT is turned into an end by adding Count times Interval frequency units to
         /// StartRecurrence, so COUNT=3 with FREQ=WEEKLY gives start plus 21 days. With neither, the
         /// series is open-ended and DateTime.MaxValue is returned.
         /// </summary>
@@ -393,17 +393,17 @@ namespace GALREVAN.BaseCalendar.Business
                 // Frequencies not listed here, such as secondly, leave the result at
                 // DateTime.MinValue.
                 if (finalRule.Frequency == FrequencyType.Minutely)
-                    endRecurence = calendarEvent.StartRecurrence.Value.AddMinutes(finalRule.Count.Value);
+                    endRecurence = calendarEvent.StartRecurrence.Value.AddMinutes(finalRule.Count.Value * finalRule.Interval);
                 else if (finalRule.Frequency == FrequencyType.Hourly)
-                    endRecurence = calendarEvent.StartRecurrence.Value.AddHours(finalRule.Count.Value);
+                    endRecurence = calendarEvent.StartRecurrence.Value.AddHours(finalRule.Count.Value * finalRule.Interval);
                 else if (finalRule.Frequency == FrequencyType.Daily)
-                    endRecurence = calendarEvent.StartRecurrence.Value.AddDays(finalRule.Count.Value);
+                    endRecurence = calendarEvent.StartRecurrence.Value.AddDays(finalRule.Count.Value * finalRule.Interval);
                 else if (finalRule.Frequency == FrequencyType.Weekly)
-                    endRecurence = calendarEvent.StartRecurrence.Value.AddDays(finalRule.Count.Value * 7);
+                    endRecurence = calendarEvent.StartRecurrence.Value.AddDays(finalRule.Count.Value * finalRule.Interval * 7);
                 else if (finalRule.Frequency == FrequencyType.Monthly)
-                    endRecurence = calendarEvent.StartRecurrence.Value.AddMonths(finalRule.Count.Value);
+                    endRecurence = calendarEvent.StartRecurrence.Value.AddMonths(finalRule.Count.Value * finalRule.Interval);
                 else if (finalRule.Frequency == FrequencyType.Yearly)
-                    endRecurence = calendarEvent.StartRecurrence.Value.AddYears(finalRule.Count.Value);
+                    endRecurence = calendarEvent.StartRecurrence.Value.AddYears(finalRule.Count.Value * finalRule.Interval);
             }
             else
                 endRecurence = DateTime.MaxValue;

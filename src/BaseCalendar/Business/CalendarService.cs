@@ -183,9 +183,8 @@ namespace GALREVAN.BaseCalendar.Business
 
         public virtual async Task<CalendarEvent?> PatchAsync(Guid applicationId, Guid id, CalendarEvent calendarEvent, RequestUser actor)
         {
-            // The old state is looked up by calendarEvent.Id, while the patch uses the id
-            // argument; the two are expected to match.
-            var oldExsit = await _calendarRepository.FindAsync(applicationId, calendarEvent.Id);
+            // The old state is looked up by the id argument, the event the patch changes.
+            var oldExsit = await _calendarRepository.FindAsync(applicationId, id);
 
             var res = await _calendarRepository.PatchAsync(applicationId, id, calendarEvent);
 
