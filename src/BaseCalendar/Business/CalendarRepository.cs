@@ -343,9 +343,9 @@ namespace GALREVAN.BaseCalendar.Business
         /// </summary>
         private void InvalidCache(Guid id)
         {
-            var cachKey = BuildCacheKey(id);
+            var cacheKey = BuildCacheKey(id);
             var cacheMasterKey = BuildCacheMasterKey();
-            _cacheService.Remove(cachKey);
+            _cacheService.Remove(cacheKey);
             _cacheService.Remove(cacheMasterKey);
         }
         private string BuildCacheKey(Guid eventId)
@@ -366,7 +366,7 @@ namespace GALREVAN.BaseCalendar.Business
         /// </summary>
         private DateTime GetEndRecurrenceDate(CalendarEvent calendarEvent)
         {
-            DateTime endRecurence = DateTime.MinValue;
+            DateTime endRecurrence = DateTime.MinValue;
             var start = calendarEvent.StartTime;
             var end = calendarEvent.EndTime;
             var rule = new RecurrencePattern(calendarEvent.RRULE);
@@ -383,7 +383,7 @@ namespace GALREVAN.BaseCalendar.Business
             var finalRule = calendar.RecurrenceRules.Max();
 
             if (finalRule.Until != null)
-                endRecurence = finalRule.Until.Value;
+                endRecurrence = finalRule.Until.Value;
             else if (finalRule.Count > 0)
             {
                 // StartRecurrence is filled from StartTime when missing; both callers already set
@@ -393,29 +393,29 @@ namespace GALREVAN.BaseCalendar.Business
                 // Frequencies not listed here, such as secondly, leave the result at
                 // DateTime.MinValue.
                 if (finalRule.Frequency == FrequencyType.Minutely)
-                    endRecurence = calendarEvent.StartRecurrence.Value.AddMinutes(finalRule.Count.Value * finalRule.Interval);
+                    endRecurrence = calendarEvent.StartRecurrence.Value.AddMinutes(finalRule.Count.Value * finalRule.Interval);
                 else if (finalRule.Frequency == FrequencyType.Hourly)
-                    endRecurence = calendarEvent.StartRecurrence.Value.AddHours(finalRule.Count.Value * finalRule.Interval);
+                    endRecurrence = calendarEvent.StartRecurrence.Value.AddHours(finalRule.Count.Value * finalRule.Interval);
                 else if (finalRule.Frequency == FrequencyType.Daily)
-                    endRecurence = calendarEvent.StartRecurrence.Value.AddDays(finalRule.Count.Value * finalRule.Interval);
+                    endRecurrence = calendarEvent.StartRecurrence.Value.AddDays(finalRule.Count.Value * finalRule.Interval);
                 else if (finalRule.Frequency == FrequencyType.Weekly)
-                    endRecurence = calendarEvent.StartRecurrence.Value.AddDays(finalRule.Count.Value * finalRule.Interval * 7);
+                    endRecurrence = calendarEvent.StartRecurrence.Value.AddDays(finalRule.Count.Value * finalRule.Interval * 7);
                 else if (finalRule.Frequency == FrequencyType.Monthly)
-                    endRecurence = calendarEvent.StartRecurrence.Value.AddMonths(finalRule.Count.Value * finalRule.Interval);
+                    endRecurrence = calendarEvent.StartRecurrence.Value.AddMonths(finalRule.Count.Value * finalRule.Interval);
                 else if (finalRule.Frequency == FrequencyType.Yearly)
-                    endRecurence = calendarEvent.StartRecurrence.Value.AddYears(finalRule.Count.Value * finalRule.Interval);
+                    endRecurrence = calendarEvent.StartRecurrence.Value.AddYears(finalRule.Count.Value * finalRule.Interval);
             }
             else
-                endRecurence = DateTime.MaxValue;
-            return endRecurence;
+                endRecurrence = DateTime.MaxValue;
+            return endRecurrence;
         }
         public virtual async Task<CalendarEvent> FindAsync(Guid applicationId, Guid id)
         {
-            var cachKey = BuildCacheKey(id);
+            var cacheKey = BuildCacheKey(id);
             // A miss runs the query and stores its result under the key; deleted events are
             // filtered here, so DeleteAsync must drop the key or the old entry would keep being
             // served.
-            var eventEntity = await _cacheService.GetOrCreate(cachKey, async () => await _dataContext.CalendarEvents.AsNoTracking().FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id && x.IsDeleted == false));
+            var eventEntity = await _cacheService.GetOrCreate(cacheKey, async () => await _dataContext.CalendarEvents.AsNoTracking().FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id && x.IsDeleted == false));
             // The cache key holds only the event id, so an entry cached for one application could
             // be read for another; this re-check returns null unless the cached event belongs to
             // the requested application.

@@ -127,7 +127,7 @@ namespace GALREVAN.BaseCalendar.Business
         {
             // The previous state is read before saving so interceptors can compare old and new; it
             // is null when the event is new.
-            var oldExsit = await _calendarRepository.FindAsync(applicationId, calendarEvent.Id);
+            var oldExist = await _calendarRepository.FindAsync(applicationId, calendarEvent.Id);
 
             var res = await _calendarRepository.SaveAsync(applicationId, calendarEvent);
 
@@ -137,7 +137,7 @@ namespace GALREVAN.BaseCalendar.Business
                 {
                     // Interceptors run after the save has been stored, so a failing interceptor
                     // throws to the caller but does not undo the save.
-                    await intercept.Intercept(applicationId, oldExsit, res, actor);
+                    await intercept.Intercept(applicationId, oldExist, res, actor);
                 }
             }
 
@@ -184,7 +184,7 @@ namespace GALREVAN.BaseCalendar.Business
         public virtual async Task<CalendarEvent?> PatchAsync(Guid applicationId, Guid id, CalendarEvent calendarEvent, RequestUser actor)
         {
             // The old state is looked up by the id argument, the event the patch changes.
-            var oldExsit = await _calendarRepository.FindAsync(applicationId, id);
+            var oldExist = await _calendarRepository.FindAsync(applicationId, id);
 
             var res = await _calendarRepository.PatchAsync(applicationId, id, calendarEvent);
 
@@ -192,7 +192,7 @@ namespace GALREVAN.BaseCalendar.Business
             {
                 foreach (var intercept in _calendarAfterSavedInterceptors)
                 {
-                    await intercept.Intercept(applicationId, oldExsit, res, actor);
+                    await intercept.Intercept(applicationId, oldExist, res, actor);
                 }
             }
 
@@ -302,32 +302,32 @@ namespace GALREVAN.BaseCalendar.Business
             };
 
             var allEvents = await _calendarRepository.ListAllAsync(applicationId, queryModel);
-            //Get event sigle
-            var listOfSigle = allEvents.Where(x => string.IsNullOrEmpty(x.RRULE)).ToList();
+            //Get event single
+            var listOfSingle = allEvents.Where(x => string.IsNullOrEmpty(x.RRULE)).ToList();
             var listOfRecurrence = new List<CalendarEvent>();
-            foreach (var _event in allEvents.Where(x => !string.IsNullOrEmpty(x.RRULE)))
+            foreach (var recurringEvent in allEvents.Where(x => !string.IsNullOrEmpty(x.RRULE)))
             {
                 // The event is serialized once and deserialized for each occurrence, so every
                 // occurrence is a separate copy that shares the fields but has its own times.
-                var eventString = JsonSerializer.Serialize(_event);
-                var eventRecs = GetOccurrenceCalender(_event, start, end);
+                var eventString = JsonSerializer.Serialize(recurringEvent);
+                var eventRecs = GetOccurrenceCalendar(recurringEvent, start, end);
                 foreach (var eventRec in eventRecs)
                 {
-                    var _newEvent = JsonSerializer.Deserialize<CalendarEvent>(eventString);
-                    _newEvent!.StartTime = eventRec.Period.StartTime.Value;
-                    _newEvent.EndTime = eventRec.Period.EffectiveEndTime.Value;
-                    listOfRecurrence.Add(_newEvent);
+                    var newEvent = JsonSerializer.Deserialize<CalendarEvent>(eventString);
+                    newEvent!.StartTime = eventRec.Period.StartTime.Value;
+                    newEvent.EndTime = eventRec.Period.EffectiveEndTime.Value;
+                    listOfRecurrence.Add(newEvent);
                 }
             }
-            listOfSigle.AddRange(listOfRecurrence);
-            return listOfSigle;
+            listOfSingle.AddRange(listOfRecurrence);
+            return listOfSingle;
         }
 
         /// <summary>
         /// Builds a one-event Ical.Net calendar from the stored start, end and RRULE and returns
         /// the occurrences that overlap the search window.
         /// </summary>
-        private HashSet<Occurrence> GetOccurrenceCalender(CalendarEvent calEvent, DateTime searchStart, DateTime searchEnd)
+        private HashSet<Occurrence> GetOccurrenceCalendar(CalendarEvent calEvent, DateTime searchStart, DateTime searchEnd)
         {
             var start = calEvent.StartTime;
             var end = calEvent.EndTime;
