@@ -28,8 +28,7 @@ namespace GALREVAN.BaseCalendar.Business
         }
         public virtual async Task<IEnumerable<CalendarEvent>> ListByIdsAsync(Guid applicationId, List<Guid> ids)
         {
-            var result = await _dataContext.CalendarEvents.AsNoTracking().Where(e => e.ApplicationId == applicationId && ids.Contains(e.Id)).ToListAsync();
-            return result;
+            return await _dataContext.CalendarEvents.AsNoTracking().Where(e => e.ApplicationId == applicationId && ids.Contains(e.Id)).ToListAsync();
         }
         public virtual async Task<Pagination<CalendarEvent>> GetAllAsync(Guid applicationId, CalendarQueryModel queryModel)
         {

@@ -49,11 +49,10 @@ namespace GALREVAN.BaseCalendar.Business
 
         public virtual async Task<IList<CalendarEvent>> ListByAttendeeMonthAsync(Guid applicationId, Guid attendeeId, int year, int month)
         {
-            var dateTemp = new DateTime(year, month, 1);
-            var startTime = dateTemp;
+            var startTime = new DateTime(year, month, 1);
             // The range is inclusive and ends one millisecond before the next month, e.g. 2024-02
             // gives 2024-02-01 00:00:00.000 to 2024-02-29 23:59:59.999.
-            var endTime = dateTemp.AddMonths(1).AddMilliseconds(-1);
+            var endTime = startTime.AddMonths(1).AddMilliseconds(-1);
 
             var queryModel = new CalendarQueryModel
             {
@@ -67,11 +66,10 @@ namespace GALREVAN.BaseCalendar.Business
 
         public virtual async Task<IList<CalendarEvent>> ListByAttendeeDayAsync(Guid applicationId, Guid attendeeId, int year, int month, int day)
         {
-            var dateTemp = new DateTime(year, month, day);
-            var startTime = dateTemp;
+            var startTime = new DateTime(year, month, day);
             // One day less a millisecond, so an event starting at midnight of the next day is not
             // counted.
-            var endTime = dateTemp.AddDays(1).AddMilliseconds(-1);
+            var endTime = startTime.AddDays(1).AddMilliseconds(-1);
 
             var queryModel = new CalendarQueryModel
             {
@@ -109,9 +107,8 @@ namespace GALREVAN.BaseCalendar.Business
 
         public virtual async Task<IList<CalendarEvent>> ListByOwnerMonthAsync(Guid applicationId, Guid? ownerId, int year, int month)
         {
-            var dateTemp = new DateTime(year, month, 1);
-            var startTime = dateTemp;
-            var endTime = dateTemp.AddMonths(1).AddMilliseconds(-1);
+            var startTime = new DateTime(year, month, 1);
+            var endTime = startTime.AddMonths(1).AddMilliseconds(-1);
 
             var queryModel = new CalendarQueryModel
             {
