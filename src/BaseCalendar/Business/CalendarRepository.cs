@@ -327,7 +327,7 @@ namespace GALREVAN.BaseCalendar.Business
             if (queryModel.IsPublish.HasValue)
                 query = query.Where(x => x.IsPublish == queryModel.IsPublish);
 
-            if (queryModel.IsGetOngoingAndUpcoming.HasValue && (bool)queryModel.IsGetOngoingAndUpcoming)
+            if (queryModel.IsGetOngoingAndUpcoming.HasValue && queryModel.IsGetOngoingAndUpcoming.Value)
             {
                 // The cut-off is midnight today by server local time, so events that ended earlier
                 // today still count as ongoing.
@@ -378,7 +378,7 @@ namespace GALREVAN.BaseCalendar.Business
             // A rule whose frequency parses to None is rejected, so a malformed or empty RRULE
             // stops the save with an ArgumentException.
             if (calendar.RecurrenceRules.FirstOrDefault().Frequency.ToString() == "None")
-                throw new ArgumentException($"CustomRecurrenceIsIncorrect.");
+                throw new ArgumentException("CustomRecurrenceIsIncorrect.");
             var finalRule = calendar.RecurrenceRules.Max();
 
             if (finalRule.Until != null)
