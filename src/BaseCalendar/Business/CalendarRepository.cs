@@ -327,7 +327,7 @@ namespace GALREVAN.BaseCalendar.Business
             if (queryModel.IsPublish.HasValue)
                 query = query.Where(x => x.IsPublish == queryModel.IsPublish);
 
-            if (queryModel.IsGetOngoingAndUpcoming.HasValue && queryModel.IsGetOngoingAndUpcoming.Value)
+            if (queryModel.IsGetOngoingAndUpcoming.GetValueOrDefault())
             {
                 // The cut-off is midnight today by server local time, so events that ended earlier
                 // today still count as ongoing.
